@@ -51,8 +51,8 @@ namespace Sage.Expressions.Line50
             xmlTextWriter.Close();
 
             StringCipher cipher = new StringCipher();
-            cipher.KeyFromHex = "YOUR_CIPHER_KEY_HEX";
-            cipher.IV = "YOUR_CIPHER_IV_HEX";
+            cipher.KeyFromHex = "3DA13796023B507366B965F2E0B76C0479BCF308AA001200E48A21DD24557AAA";
+            cipher.IV = "E6207461E6FBB123C752C8ED1AF529C4";
 
 
 
