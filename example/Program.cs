@@ -5,6 +5,7 @@ namespace Example
         public static void Main()
         {
             Part001Example.Run();
+            Part003Example.Run();
         }
     }
 }
