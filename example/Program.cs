@@ -4,6 +4,7 @@ namespace Example
     {
         public static void Main()
         {
+            Part004Example.Run();
         }
     }
 }
