@@ -6,6 +6,7 @@ namespace Example
         {
             Part001Example.Run();
             Part003Example.Run();
+            Part004Example.Run();
         }
     }
 }
