@@ -1,13 +1,19 @@
 /* Stand-in for the accounting program's data service admin library (sg50AdminDll.dll, _v22, _v23): answers from a plain text data file. */
 #define _GNU_SOURCE
 #include <ctype.h>
+#include <dirent.h>
 #include <dlfcn.h>
+#include <fcntl.h>
+#include <ftw.h>
+#include <pthread.h>
+#include <pwd.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
 #include <sys/stat.h>
+#include <sys/syscall.h>
 #include <time.h>
 #include <unistd.h>
 
@@ -18,9 +24,10 @@
 /* The result codes AdminClient.ToServiceCallResult maps. */
 enum { OK = 1, CONNECTION_ERROR, ACCESS_DENIED, DATABASE_ERROR, NOT_CONNECTED, NOT_FOUND, SETTINGS_ERROR, SERVICE_ERROR, UNKNOWN_VERSION, DRIVE_ERROR };
 #define NEED_CONNECTION if (!connected) return NOT_CONNECTED
+#define S(text) ((text) ? (text) : "")
 
 #define MAXROWS 256
-#define MAXKEYS 24
+#define MAXKEYS 32
 #define LEN 256
 
 /* One line of the data file: Kind|key=value|key=value... */
@@ -28,12 +35,25 @@ typedef struct { char kind[32]; int n; char key[MAXKEYS][32]; char val[MAXKEYS][
 
 static Row rows[MAXROWS], spare;
 static int nrows;
-static char datafile[LEN];
-static int connected, silent, client_type;
+static char datafile[LEN], host_name[LEN];
+static int held, connected, silent, client_type;
 static int64_t connection_id;
-static time_t connected_at;
+static time_t connected_at, loaded_at;
 static char connected_host[LEN];
 static void (*closed_cb)(int64_t *);
+
+/* Calls received, by request type: the order in which each export was first called. */
+static struct { const char *name; uint32_t count; } calls[96];
+static int ncalls;
+
+static void hit(const char *name)
+{
+  int i = 0;
+  while (i < ncalls && strcmp(calls[i].name, name)) i++;
+  if (i == 96) return;
+  if (i == ncalls) calls[ncalls++].name = name;
+  calls[i].count++;
+}
 
 /* Sort and filter columns, numbered as the client's QueryColumn. */
 static const char *cols[] = { "id", "companyid", "username", "machinename", "time", "company", "backupenabled", "filename", "path", "backupstatus", "sizebytes",
@@ -143,27 +163,89 @@ static int load(void)
     }
   }
   fclose(f);
+  loaded_at = time(NULL);
   return 1;
 }
 
+/* This machine's name is looked up once and kept until FlushDns. */
 static int this_machine(const char *host)
 {
-  char name[LEN] = "";
-  gethostname(name, LEN - 1);
-  return host && (!strcasecmp(host, "localhost") || !strcasecmp(host, name));
+  if (!*host_name) gethostname(host_name, LEN - 1);
+  return host && (!strcasecmp(host, "localhost") || !strcasecmp(host, host_name));
 }
+
+/* The connection's keep-alive thread: it wakes each second to check whether to shut down. */
+static pthread_mutex_t keeper_lock = PTHREAD_MUTEX_INITIALIZER;
+static pthread_cond_t keeper_wake = PTHREAD_COND_INITIALIZER;
+static pthread_t keeper;
+static pid_t keeper_tid;
+static int keeper_running, keeper_stop;
+static time_t keeper_checked;
+
+static void *keep_alive(void *unused)
+{
+  (void)unused;
+  pthread_mutex_lock(&keeper_lock);
+  keeper_tid = (pid_t)syscall(SYS_gettid);
+  while (!keeper_stop)
+  {
+    struct timespec until;
+    keeper_checked = time(NULL);
+    pthread_cond_broadcast(&keeper_wake);
+    clock_gettime(CLOCK_REALTIME, &until);
+    until.tv_sec++;
+    pthread_cond_timedwait(&keeper_wake, &keeper_lock, &until);
+  }
+  pthread_mutex_unlock(&keeper_lock);
+  return NULL;
+}
+
+static void stop_keeper(void)
+{
+  if (!keeper_running) return;
+  pthread_mutex_lock(&keeper_lock);
+  keeper_stop = 1;
+  pthread_cond_broadcast(&keeper_wake);
+  pthread_mutex_unlock(&keeper_lock);
+  pthread_join(keeper, NULL);
+  keeper_running = 0;
+}
+
+static void start_keeper(void)
+{
+  pthread_mutex_lock(&keeper_lock);
+  keeper_stop = 0;
+  keeper_tid = 0;
+  keeper_running = !pthread_create(&keeper, NULL, keep_alive, NULL);
+  while (keeper_running && !keeper_tid) pthread_cond_wait(&keeper_wake, &keeper_lock);
+  pthread_mutex_unlock(&keeper_lock);
+}
+
+typedef void (*debug_cb_t)(const char *, uint32_t, const char *, const char *, const char *, const char *, const char *, const char *, const char *,
+  uint32_t, uint32_t, uint32_t, uint32_t, uint32_t, uint32_t, uint32_t, int);
+typedef void (*hash_cb_t)(uint32_t, const char *, const char *, const char *, const char *);
+typedef void (*notify_cb_t)(const char *, int32_t);
+static debug_cb_t debug_cb;
+static void (*lost_cb)(const char *);
+static hash_cb_t hash_cb;
+static char debug_host[LEN];
+static struct { uint32_t id; notify_cb_t cb; } observers[16];
+static int nobservers;
+static uint32_t last_observer;
 
 /* Every connect starts the service's state afresh from the data file. */
 static int connect_to(const char *host, int type)
 {
-  connected = 0;
+  held = connected = nobservers = 0;
+  stop_keeper();
   if (!this_machine(host))
   {
     if (!silent) fprintf(stderr, "sg50AdminDll v%d: cannot reach the data service on %s\n", ADMIN_VERSION, host ? host : "");
     return CONNECTION_ERROR;
   }
   if (!load()) return SERVICE_ERROR;
-  connected = 1;
+  held = connected = 1;
+  start_keeper();
   connection_id++;
   connected_at = time(NULL);
   client_type = type;
@@ -172,32 +254,40 @@ static int connect_to(const char *host, int type)
 }
 
 #if ADMIN_VERSION >= 23
-int AdminConnect(const char *host, int32_t clientType) { return connect_to(host, clientType); }
-int AdminConnect_Raw(const char *host, int32_t clientType) { return connect_to(host, clientType); }
+int AdminConnect(const char *host, int32_t clientType) { hit(__func__); return connect_to(host, clientType); }
+int AdminConnect_Raw(const char *host, int32_t clientType) { hit(__func__); return connect_to(host, clientType); }
 #else
-int AdminConnect(const char *host, const char *appName) { (void)appName; return connect_to(host, 0); }
-int AdminConnect_Raw(const char *host, const char *appName) { (void)appName; return connect_to(host, 0); }
+int AdminConnect(const char *host, const char *appName) { hit(__func__); (void)appName; return connect_to(host, 0); }
+int AdminConnect_Raw(const char *host, const char *appName) { hit(__func__); (void)appName; return connect_to(host, 0); }
 #endif
 
 void AdminDisconnect(void)
 {
-  if (!connected) return;
-  connected = 0;
+  hit(__func__);
+  if (!held) return;
+  held = connected = 0;
+  stop_keeper();
   int64_t id = connection_id;
   if (closed_cb) closed_cb(&id);
+  if (lost_cb && *debug_host) lost_cb(debug_host);
 }
 
-int AdminIsConnected(void) { return connected; }
-int AdminIsConnectedToDataService(void) { return connected; }
-int AdminIsConnectedToControlService(void) { return connected; }
-void AdminSilenceUi(void) { silent = 1; }
-void AdminSetConnectionClosedCallback(void (*cb)(int64_t *)) { closed_cb = cb; }
+void SelectConnection(int32_t id) { hit(__func__); connected = held && id == connection_id; }
+void SetAppType(int32_t clientType) { hit(__func__); client_type = clientType; }
+int FlushDns(void) { hit(__func__); host_name[0] = 0; return 1; }
 
-int AdminClearSortCriteria(void) { nsorts = 0; return OK; }
-int AdminClearFilterCriteria(void) { nfilters = 0; return OK; }
+int AdminIsConnected(void) { hit(__func__); return connected; }
+int AdminIsConnectedToDataService(void) { hit(__func__); return connected; }
+int AdminIsConnectedToControlService(void) { hit(__func__); return connected; }
+void AdminSilenceUi(void) { hit(__func__); silent = 1; }
+void AdminSetConnectionClosedCallback(void (*cb)(int64_t *)) { hit(__func__); closed_cb = cb; }
+
+int AdminClearSortCriteria(void) { hit(__func__); nsorts = 0; return OK; }
+int AdminClearFilterCriteria(void) { hit(__func__); nfilters = 0; return OK; }
 
 int AdminAddSortCriterion(uint32_t column, int descending)
 {
+  hit(__func__);
   if (column >= NCOLS || nsorts == 16) return NOT_FOUND;
   sorts[nsorts].col = column;
   sorts[nsorts++].desc = descending;
@@ -206,6 +296,7 @@ int AdminAddSortCriterion(uint32_t column, int descending)
 
 int AdminAddFilterCriterion(uint32_t column, uint32_t op, const char *value)
 {
+  hit(__func__);
   if (column >= NCOLS || nfilters == 16) return NOT_FOUND;
   filters[nfilters].col = column;
   filters[nfilters].op = op;
@@ -275,6 +366,7 @@ typedef void (*query_cb)(const char *, uint32_t, uint32_t, const char *, const c
 
 int AdminQueryData(void *cb, const char *kind, uint32_t startId, uint32_t count, uint32_t *totalCount)
 {
+  hit(__func__);
   NEED_CONNECTION;
   int sel[MAXROWS], n = select_rows(kind, sel);
   *totalCount = n;
@@ -294,16 +386,18 @@ int AdminQueryData(void *cb, const char *kind, uint32_t startId, uint32_t count,
 
 int AdminGetCount(const char *kind, uint32_t *count)
 {
+  hit(__func__);
   NEED_CONNECTION;
   int sel[MAXROWS];
   *count = select_rows(kind, sel);
   return OK;
 }
 
-void AdminClearIds(void) { nids = 0; }
+void AdminClearIds(void) { hit(__func__); nids = 0; }
 
 void AdminAddId(uint32_t id, int flag)
 {
+  hit(__func__);
   if (nids == MAXROWS) return;
   ids[nids] = id;
   id_flags[nids++] = flag;
@@ -311,6 +405,7 @@ void AdminAddId(uint32_t id, int flag)
 
 int AdminDeleteDataFlush(const char *kind, int idsSelected)
 {
+  hit(__func__);
   NEED_CONNECTION;
   if (queryable(kind)) drop(kind, idsSelected ? 1 : 2);
   return OK;
@@ -327,8 +422,8 @@ static int flush_company_flag(const char *key)
   return OK;
 }
 
-int AdminFlushBackupEnabled(void) { return flush_company_flag("backupenabled"); }
-int AdminFlushOneDriveBackupEnabled(void) { return flush_company_flag("onedrivebackupenabled"); }
+int AdminFlushBackupEnabled(void) { hit(__func__); return flush_company_flag("backupenabled"); }
+int AdminFlushOneDriveBackupEnabled(void) { hit(__func__); return flush_company_flag("onedrivebackupenabled"); }
 
 static int64_t total_backup_bytes(void)
 {
@@ -342,6 +437,7 @@ typedef void (*settings_cb)(int, const char *, int, int32_t, const char *, int32
 
 int AdminGetSettings(settings_cb cb)
 {
+  hit(__func__);
   NEED_CONNECTION;
   Row *s = one("Settings");
   long long limit = num(s, "spacelimitgb") << 30;
@@ -357,6 +453,7 @@ int AdminSetSettings(int dailyBackupEnabled, const char *dailyBackupTime, int re
   const char *regularBackupStartingAt, int32_t deleteBackupsOlderThanDays, int32_t deleteCheckDataOlderThanDays, char backupDrive,
   int32_t spaceLimitGB, const char *mainBackupLocation, const char *backupLocationSubfolder, int isEmailNotificationsEnabled)
 {
+  hit(__func__);
   NEED_CONNECTION;
   Row *s = one("Settings");
   char drive[2] = { backupDrive, 0 };
@@ -377,6 +474,7 @@ int AdminSetSettings(int dailyBackupEnabled, const char *dailyBackupTime, int re
 
 int AdminGetBackupTypeSettings(int *f0, int *f1, int *f2, int *f3, int *f4, int *f5, int *f6, int *f7)
 {
+  hit(__func__);
   NEED_CONNECTION;
   int *f[8] = { f0, f1, f2, f3, f4, f5, f6, f7 };
   const char *s = get(one("BackupTypes"), "flags");
@@ -386,6 +484,7 @@ int AdminGetBackupTypeSettings(int *f0, int *f1, int *f2, int *f3, int *f4, int 
 
 int AdminSetBackupTypeSettings(int f0, int f1, int f2, int f3, int f4, int f5, int f6, int f7)
 {
+  hit(__func__);
   NEED_CONNECTION;
   int f[8] = { f0, f1, f2, f3, f4, f5, f6, f7 };
   char s[9] = "";
@@ -396,6 +495,7 @@ int AdminSetBackupTypeSettings(int f0, int f1, int f2, int f3, int f4, int f5, i
 
 int AdminGetTotalBackupBytes(int64_t *bytes)
 {
+  hit(__func__);
   NEED_CONNECTION;
   *bytes = total_backup_bytes();
   return OK;
@@ -404,6 +504,7 @@ int AdminGetTotalBackupBytes(int64_t *bytes)
 /* One byte per drive letter; the letters come from the data file's Service drives. */
 int AdminGetServerDrives(uint8_t *buffer, int32_t length)
 {
+  hit(__func__);
   NEED_CONNECTION;
   memset(buffer, 0, length);
   for (const char *d = get(one("Service"), "drives"); *d; d++)
@@ -422,6 +523,7 @@ static int is_dir(const char *path)
 
 int AdminCreateBackupLocation(const char *path)
 {
+  hit(__func__);
   NEED_CONNECTION;
   char p[LEN];
   snprintf(p, LEN, "%s", path ? path : "");
@@ -434,16 +536,18 @@ int AdminCreateBackupLocation(const char *path)
 
 int AdminGetAvailableBackupLocations(void (*cb)(const char *))
 {
+  hit(__func__);
   NEED_CONNECTION;
   for (int i = 0; i < nrows; i++)
     if (!strcmp(rows[i].kind, "BackupLocation") && is_dir(get(&rows[i], "path"))) cb(get(&rows[i], "path"));
   return OK;
 }
 
-void AdminClearEmailNotifications(void) { nmails = 0; }
+void AdminClearEmailNotifications(void) { hit(__func__); nmails = 0; }
 
 void AdminAddEmailNotification(uint32_t id, const char *email)
 {
+  hit(__func__);
   if (nmails == 64) return;
   mail_ids[nmails] = id;
   snprintf(mails[nmails++], LEN, "%s", email ? email : "");
@@ -452,6 +556,7 @@ void AdminAddEmailNotification(uint32_t id, const char *email)
 /* Replaces the notification addresses with the list built since the last clear. */
 int AdminFlushEmailNotifications(int configOnly)
 {
+  hit(__func__);
   NEED_CONNECTION;
   (void)configOnly;
   drop("EmailNotification", 0);
@@ -466,6 +571,7 @@ int AdminFlushEmailNotifications(int configOnly)
 
 int ADMSetProxy(int useProxy, const char *address, const char *domain, const char *user, const char *password)
 {
+  hit(__func__);
   NEED_CONNECTION;
   Row *p = one("Proxy");
   setnum(p, "useproxy", useProxy != 0);
@@ -478,6 +584,7 @@ int ADMSetProxy(int useProxy, const char *address, const char *domain, const cha
 
 int AdminGetProxySettings(void (*cb)(int, const char *, const char *, const char *, const char *))
 {
+  hit(__func__);
   NEED_CONNECTION;
   Row *p = one("Proxy");
   cb(num(p, "useproxy"), get(p, "address"), get(p, "user"), get(p, "password"), get(p, "domain"));
@@ -488,6 +595,7 @@ int AdminGetProxySettings(void (*cb)(int, const char *, const char *, const char
 int SetDataServiceRegSettings(int a0, int a1, int a2, int a3, int a4, int a5, int a6, int a7, int a8, int a9, int a10, int a11, int a12, int a13,
   int a14, int a15, int32_t requestTimeoutMs, int a16, int a17, int a18, int a19, int a20)
 {
+  hit(__func__);
   NEED_CONNECTION;
   int a[21] = { a0, a1, a2, a3, a4, a5, a6, a7, a8, a9, a10, a11, a12, a13, a14, a15, a16, a17, a18, a19, a20 };
   char s[22] = "";
@@ -502,11 +610,321 @@ typedef void (*reg_cb)(int, int, int, int, int, int, int, int, int, int, int, in
 
 int GetDataServiceRegSettings(reg_cb cb)
 {
+  hit(__func__);
   NEED_CONNECTION;
   Row *r = one("RegSettings");
   const char *s = get(r, "flags");
   cb(flag(s, 0), flag(s, 1), flag(s, 2), flag(s, 3), flag(s, 4), flag(s, 5), flag(s, 6), flag(s, 7), flag(s, 8), flag(s, 9), flag(s, 10),
     flag(s, 11), flag(s, 12), flag(s, 13), flag(s, 14), flag(s, 15), (int32_t)num(r, "timeoutms"), flag(s, 16), flag(s, 17), flag(s, 18),
     flag(s, 19), flag(s, 20));
+  return OK;
+}
+
+/* Debug hook types, numbered as the client's eDebugHookType. */
+enum { DBG_FILE_ERROR = 11, DBG_FILE_OPEN, DBG_FILE_CLOSE, DBG_FILE_WRITE };
+
+void RegisterDebugEventsCallback(debug_cb_t cb, void (*lostCb)(const char *), hash_cb_t hashCb)
+{
+  hit(__func__);
+  debug_cb = cb;
+  lost_cb = lostCb;
+  hash_cb = hashCb;
+}
+
+int32_t RegisterDebugEventsHost(const char *host)
+{
+  hit(__func__);
+  int mine = this_machine(host);
+  snprintf(debug_host, LEN, "%s", mine ? host : "");
+  return mine;
+}
+
+static void debug_event(uint32_t type, const char *file, const char *what, uint32_t position, uint32_t size, uint32_t written, int existed)
+{
+  if (debug_cb && *debug_host)
+    debug_cb(debug_host, type, "", "", file, "", "", "", what, position, size, written, O_WRONLY, 0, O_CREAT | O_TRUNC, 0, existed);
+}
+
+/* Copies a file on this machine, reporting each step and then the written file's FNV-1a hash. */
+static int copy_file(const char *from, const char *to, const char *what)
+{
+  NEED_CONNECTION;
+  FILE *in = fopen(S(from), "rb"), *out;
+  int existed = !access(S(to), F_OK);
+  if (!in)
+  {
+    debug_event(DBG_FILE_ERROR, S(from), what, 0, 0, 0, 0);
+    return NOT_FOUND;
+  }
+  if (!(out = fopen(S(to), "wb")))
+  {
+    fclose(in);
+    debug_event(DBG_FILE_ERROR, S(to), what, 0, 0, 0, existed);
+    return DRIVE_ERROR;
+  }
+  debug_event(DBG_FILE_OPEN, to, what, 0, 0, 0, existed);
+  char buffer[16384];
+  size_t n;
+  uint32_t total = 0;
+  uint64_t hash = 14695981039346656037ULL;
+  while ((n = fread(buffer, 1, sizeof buffer, in)) > 0 && fwrite(buffer, 1, n, out) == n)
+  {
+    for (size_t i = 0; i < n; i++) hash = (hash ^ (unsigned char)buffer[i]) * 1099511628211ULL;
+    debug_event(DBG_FILE_WRITE, to, what, total, n, n, existed);
+    total += n;
+  }
+  int failed = ferror(in) | ferror(out);
+  fclose(in);
+  failed |= fclose(out);
+  debug_event(DBG_FILE_CLOSE, to, what, 0, total, 0, existed);
+  if (failed) return DRIVE_ERROR;
+  if (hash_cb && debug_cb && *debug_host)
+  {
+    char text[17];
+    snprintf(text, sizeof text, "%016llx", (unsigned long long)hash);
+    hash_cb(DBG_FILE_WRITE, "", debug_host, to, text);
+    hash_cb(0, "", "", "", "");
+  }
+  return OK;
+}
+
+int UploadServerFile(const char *localPath, const char *serverPath) { hit(__func__); return copy_file(localPath, serverPath, "upload"); }
+int DownloadServerFile(const char *serverPath, const char *localPath) { hit(__func__); return copy_file(serverPath, localPath, "download"); }
+
+int GetServerThreadStatus(void (*cb)(uint32_t, const char *, int, uint32_t))
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  pthread_mutex_lock(&keeper_lock);
+  pid_t tid = keeper_tid;
+  uint32_t since = (uint32_t)(time(NULL) - keeper_checked);
+  pthread_mutex_unlock(&keeper_lock);
+  if (keeper_running) cb((uint32_t)tid, "connection keep-alive", 1, since);
+  return OK;
+}
+
+/* This connection first, then the other clients' connections that the data file lists. */
+int GetDataServiceConnections(void (*cb)(uint32_t, const char *, uint32_t, const char *, const char *, uint32_t))
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  struct passwd *pw = getpwuid(geteuid());
+  time_t now = time(NULL);
+  cb((uint32_t)connection_id, connected_host, (uint32_t)(now - connected_at), pw ? pw->pw_name : "", "", client_type);
+  for (int i = 0; i < nrows; i++)
+    if (!strcmp(rows[i].kind, "Connection"))
+      cb(num(&rows[i], "id"), get(&rows[i], "host"), (uint32_t)(now - loaded_at), get(&rows[i], "user"), get(&rows[i], "dataset"), num(&rows[i], "type"));
+  return OK;
+}
+
+typedef void (*company_ex_cb)(int32_t, const char *, int, const char *, int32_t, int, const char *, int32_t, int32_t, const char *, const char *,
+  const char *, const char *, int, int32_t, int32_t, int32_t, int32_t, int32_t, int32_t, int, const char *);
+
+int GetCompaniesExList(company_ex_cb cb)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  for (int i = 0; i < nrows; i++)
+  {
+    Row *r = &rows[i];
+    if (strcmp(r->kind, "Company")) continue;
+    cb(num(r, "id"), get(r, "path"), num(r, "backupexclusion"), get(r, "company"), num(r, "datamode"), num(r, "cloudenabled"), get(r, "cloudclientid"),
+      num(r, "syncsettings"), num(r, "prioritylevel"), get(r, "lastcloudactivitytime"), get(r, "datasyncstate"), get(r, "filesyncstate"),
+      get(r, "verbsyncstate"), num(r, "initialcloudtransfercomplete"), num(r, "lockdown"), num(r, "opinprogress"), num(r, "datamajorversion"),
+      num(r, "changesetsnotcomplete"), num(r, "changesetsnotuploaded"), num(r, "changesetsnotcommitted"), num(r, "haslock"), get(r, "lastclashowner"));
+  }
+  return OK;
+}
+
+int QueryFileSessions(void (*cb)(int32_t, const char *, const char *, int))
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  for (int i = 0; i < nrows; i++)
+    if (!strcmp(rows[i].kind, "FileSession"))
+      cb(num(&rows[i], "connectionid"), get(&rows[i], "host"), get(&rows[i], "file"), num(&rows[i], "writable"));
+  return OK;
+}
+
+/* A size in bytes from this process's /proc status line. */
+static uint32_t status_bytes(const char *key)
+{
+  char line[256];
+  unsigned long long kb = 0;
+  FILE *f = fopen("/proc/self/status", "r");
+  while (f && fgets(line, sizeof line, f))
+    if (!strncmp(line, key, strlen(key))) kb = strtoull(line + strlen(key), NULL, 10);
+  if (f) fclose(f);
+  return kb * 1024 > UINT32_MAX ? UINT32_MAX : (uint32_t)(kb * 1024);
+}
+
+int GetMemoryUsage(void (*cb)(uint32_t, uint32_t))
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  cb(status_bytes("VmRSS:"), status_bytes("RssAnon:"));
+  return OK;
+}
+
+int32_t GetServiceCallCount(void (*cb)(uint32_t, uint32_t))
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  for (int i = 0; i < ncalls; i++) cb(i, calls[i].count);
+  return OK;
+}
+
+int GetRequestName(void (*cb)(const char *), uint32_t requestType)
+{
+  hit(__func__);
+  if (requestType >= (uint32_t)ncalls) return 0;
+  cb(calls[requestType].name);
+  return 1;
+}
+
+int QueryDataServiceInfo(void (*cb)(const char *))
+{
+  hit(__func__);
+  if (!connected) return 0;
+  char info[1024];
+  int companies = 0;
+  for (int i = 0; i < nrows; i++) companies += !strcmp(rows[i].kind, "Company");
+  snprintf(info, sizeof info, "Data service stand-in, admin library v%d; connected to %s for %ld s; data file %s; %d companies", ADMIN_VERSION,
+    connected_host, (long)(time(NULL) - connected_at), datafile, companies);
+  cb(info);
+  return 1;
+}
+
+int AuthenticateCredentials(int32_t authScheme, const char *user, const char *password, const char *domain)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  for (int i = 0; i < nrows; i++)
+  {
+    Row *r = &rows[i];
+    if (!strcmp(r->kind, "Credential") && num(r, "scheme") == authScheme && !strcasecmp(get(r, "user"), S(user))
+      && !strcmp(get(r, "password"), S(password)) && !strcasecmp(get(r, "domain"), S(domain)))
+      return OK;
+  }
+  return ACCESS_DENIED;
+}
+
+/* The files in the data file's dump folder (relative to the data file's own folder), by name. */
+int QueryCrashDumps(void (*cb)(const char *))
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  static char names[64][LEN];
+  char dir[LEN];
+  const char *folder = get(one("Service"), "dumpfolder");
+  const char *slash = strrchr(datafile, '/');
+  if (*folder == '/' || !slash)
+    snprintf(dir, LEN, "%s", folder);
+  else
+    snprintf(dir, LEN, "%.*s/%s", (int)(slash - datafile), datafile, folder);
+  DIR *d = *folder ? opendir(dir) : NULL;
+  if (!d) return NOT_FOUND;
+  int n = 0;
+  struct dirent *e;
+  while (n < 64 && (e = readdir(d)))
+  {
+    struct stat st;
+    snprintf(names[n], LEN, "%s/%s", dir, e->d_name);
+    if (!stat(names[n], &st) && S_ISREG(st.st_mode)) n++;
+  }
+  closedir(d);
+  qsort(names, n, LEN, (int (*)(const void *, const void *))strcmp);
+  for (int i = 0; i < n; i++) cb(names[i]);
+  return OK;
+}
+
+int GetCloudDatasetId(void (*cb)(const char *), const char *dataPath, int checkConfig)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  (void)checkConfig;
+  Row *c = find("Company", "path", S(dataPath));
+  if (!c || !*get(c, "clouddatasetid")) return NOT_FOUND;
+  cb(get(c, "clouddatasetid"));
+  return OK;
+}
+
+static int unlink_cloud(Row *company)
+{
+  if (!company || !*get(company, "clouddatasetid")) return NOT_FOUND;
+  set(company, "clouddatasetid", "");
+  return OK;
+}
+
+int DeleteDatasetFromSageDrive(const char *dataPath)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  return unlink_cloud(find("Company", "path", S(dataPath)));
+}
+
+int DeleteDatasetFromSageDriveFolder(const char *cloudDataset)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  return unlink_cloud(*S(cloudDataset) ? find("Company", "clouddatasetid", cloudDataset) : NULL);
+}
+
+static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *walk)
+{
+  (void)st; (void)flag; (void)walk;
+  return remove(path);
+}
+
+/* Removes the dataset's Collaborate folder; checkConfig also asks that the service knows the dataset. */
+int DeleteCollaborateFolder(const char *dataPath, int checkConfig)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  char dir[LEN];
+  snprintf(dir, LEN, "%s/Collaborate", S(dataPath));
+  if ((checkConfig && !find("Company", "path", S(dataPath))) || !is_dir(dir)) return NOT_FOUND;
+  return nftw(dir, remove_entry, 16, FTW_DEPTH | FTW_PHYS) ? DRIVE_ERROR : OK;
+}
+
+int BecomeMainSite(const char *dataPath, int32_t priorityLevel)
+{
+  hit(__func__);
+  Row *c = connected ? find("Company", "path", S(dataPath)) : NULL;
+  if (c) setnum(c, "prioritylevel", priorityLevel);
+  return c != NULL;
+}
+
+/* Observers belong to the connection: a connect starts with none. */
+int AdminRegisterBackupRestoreNotifications(notify_cb_t cb, uint32_t *observerId)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  if (nobservers == 16) return SERVICE_ERROR;
+  observers[nobservers].id = *observerId = ++last_observer;
+  observers[nobservers++].cb = cb;
+  return OK;
+}
+
+int AdminUnregisterBackupRestoreNotifications(uint32_t observerId)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  for (int i = 0; i < nobservers; i++)
+    if (observers[i].id == observerId)
+    {
+      observers[i] = observers[--nobservers];
+      return OK;
+    }
+  return NOT_FOUND;
+}
+
+/* Each observer hears (data path, notification), the notification being event type * 3 + event state. */
+int FireEvent(int32_t eventScope, int32_t eventZone, int32_t eventType, int32_t eventState, const char *dataPath, const char *param)
+{
+  hit(__func__);
+  NEED_CONNECTION;
+  (void)eventScope; (void)eventZone; (void)param;
+  for (int i = 0; i < nobservers; i++) observers[i].cb(S(dataPath), eventType * 3 + eventState);
   return OK;
 }
