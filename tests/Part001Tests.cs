@@ -161,13 +161,14 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(true, 1.5, 15)]
-        [InlineData(false, 1.5, 10)]
-        [InlineData(true, 0, 10)]
-        public void CalculateCustomerListPrice_StaticPriceAndConversion(bool convert, double rate, double expected)
+        [InlineData(true, 1.5, true, 15)]
+        [InlineData(false, 1.5, true, 10)]
+        [InlineData(true, 0, true, 10)]
+        [InlineData(true, 1.5, false, 120)]
+        public void CalculateCustomerListPrice_StaticPriceAndConversion(bool convert, double rate, bool hasStatic, double expected)
         {
             Rounder none = Rounder.CreateRounder(1, 0, 0, 0);
-            Assert.Equal(expected, new Prices().CalculateCustomerListPrice(1, 10, rate, 50, 80, true, 10, 2, convert, none), 9);
+            Assert.Equal(expected, new Prices().CalculateCustomerListPrice(1, 10, rate, 50, 80, hasStatic, 10, 2, convert, none), 9);
         }
 
         [Theory]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using teldaLix;
 using Xunit;
@@ -183,16 +184,26 @@ namespace Tests
         {
             Connect();
             var heard = new List<string>();
-            AdminClient.BackupRestoreNotificationDelegate observer = (path, n) => heard.Add(path + " " + n);
             uint id = 0;
-            Ok(_client.RegisterBackupRestoreNotifications(observer, ref id));
+            WeakReference observer = Register(heard, ref id);
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.True(observer.IsAlive);
             Ok(_client.RaiseEvent(EventScope.Dataset, EventZone.Local, EventType.Restore, EventState.Completed, "/srv/accounts/acme", ""));
             Ok(_client.UnregisterBackupRestoreNotifications(id));
             Ok(_client.RaiseEvent(EventScope.Dataset, EventZone.Local, EventType.Backup, EventState.Started, "/srv/accounts/acme", ""));
 
             Assert.Equal(new[] { "/srv/accounts/acme RestoreCompleted" }, heard);
             Assert.Equal(R.NotFound, _client.UnregisterBackupRestoreNotifications(id));
-            GC.KeepAlive(observer);
+        }
+
+        // In its own method, so that only the client keeps the observer alive.
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private WeakReference Register(List<string> heard, ref uint id)
+        {
+            AdminClient.BackupRestoreNotificationDelegate observer = (path, n) => heard.Add(path + " " + n);
+            Ok(_client.RegisterBackupRestoreNotifications(observer, ref id));
+            return new WeakReference(observer);
         }
 
         [Fact]

@@ -73,7 +73,7 @@ namespace Sage.Expressions.Line50
             if (ExchangeRate < 0.0000005)
                 ExchangeRate = 1.0;
 
-            double price = CalculatePrice(iType, value, ExchangeRate, PurchasePrice, SalesPrice, bHasStaticPrices, StaticPrice, iDP, rounder);
+            double price = CalculatePrice(iType, value, ConvertCurrency ? 1.0 : ExchangeRate, PurchasePrice, SalesPrice, bHasStaticPrices, StaticPrice, iDP, rounder);
             if (ConvertCurrency)
             {
                 return Math.Round(ForeignCurrency.BaseToForeign(ExchangeRate, price), iDP);

@@ -438,6 +438,7 @@ namespace teldaLix
     int _majorVersion;
 
     DebugEventDelegate _DebugEventDelegate;
+    DebugEventConnectionLostDelegate _DebugEventConnectionLostDelegate;
     DebugEventCallbackDelegate _DebugEventCallbackDelegate;
     List<FileHash> _hashes = new List<FileHash>();
     HashCallbackDelegate _HashCallbackDelegate;
@@ -450,6 +451,8 @@ namespace teldaLix
     GetAvailableBackupLocationsDelegate _GetAvailableBackupLocationsDelegate;
 
     GetToNotificationEmailAddressDelegate _GetToNotificationEmailAddressDelegate;
+
+    Dictionary<UInt32, BackupRestoreNotificationDelegate> _backupRestoreNotificationDelegates = new Dictionary<UInt32, BackupRestoreNotificationDelegate>();
 
     /// <summary>
     /// Each native callback is wrapped once here and kept in a field so that the garbage collector
@@ -596,12 +599,14 @@ namespace teldaLix
     {
       IntPtr pCallback = Marshal.GetFunctionPointerForDelegate(backupRestoreNotificationDelegate);
       Int32 result = AdminRegisterBackupRestoreNotifications_v23(pCallback, ref observerId);
+      _backupRestoreNotificationDelegates[observerId] = backupRestoreNotificationDelegate;
       return ToServiceCallResult(result);
     }
 
     public ServiceCallResult UnregisterBackupRestoreNotifications(UInt32 observerId)
     {
       Int32 result = AdminUnregisterBackupRestoreNotifications_v23(observerId);
+      _backupRestoreNotificationDelegates.Remove(observerId);
       return ToServiceCallResult(result);
     }
 
@@ -1718,19 +1723,19 @@ namespace teldaLix
     }
 
     /// <summary>
-    /// The connection-lost delegate is passed to native code directly, so the caller must keep it
-    /// referenced for as long as events can arrive. The event delegate is stored after
-    /// registration, and OnDebugEventCallback calls it.
+    /// The connection-lost delegate is passed to native code directly, so it is kept referenced
+    /// here. The event delegate is stored before registration, and OnDebugEventCallback calls it.
     /// </summary>
     public void RegisterDebugEventCallback(DebugEventDelegate debugEventDelegate, DebugEventConnectionLostDelegate debugEventConnectionLostDelegate)
     {
       lock (_lock)
       {
+        _DebugEventDelegate = debugEventDelegate;
+        _DebugEventConnectionLostDelegate = debugEventConnectionLostDelegate;
         IntPtr pCallback = Marshal.GetFunctionPointerForDelegate(_DebugEventCallbackDelegate);
         IntPtr pLostCallback = Marshal.GetFunctionPointerForDelegate(debugEventConnectionLostDelegate);
         IntPtr pHashCallback = Marshal.GetFunctionPointerForDelegate(_HashCallbackDelegate);
         RegisterDebugEventsCallback_v23(pCallback, pLostCallback, pHashCallback);
-        _DebugEventDelegate = debugEventDelegate;
       }
     }
 
