@@ -599,14 +599,16 @@ namespace teldaLix
     {
       IntPtr pCallback = Marshal.GetFunctionPointerForDelegate(backupRestoreNotificationDelegate);
       Int32 result = AdminRegisterBackupRestoreNotifications_v23(pCallback, ref observerId);
-      _backupRestoreNotificationDelegates[observerId] = backupRestoreNotificationDelegate;
+      if (result == 1)
+        _backupRestoreNotificationDelegates[observerId] = backupRestoreNotificationDelegate;
       return ToServiceCallResult(result);
     }
 
     public ServiceCallResult UnregisterBackupRestoreNotifications(UInt32 observerId)
     {
       Int32 result = AdminUnregisterBackupRestoreNotifications_v23(observerId);
-      _backupRestoreNotificationDelegates.Remove(observerId);
+      if (result == 1)
+        _backupRestoreNotificationDelegates.Remove(observerId);
       return ToServiceCallResult(result);
     }
 
