@@ -19,7 +19,7 @@ namespace Sage.Expressions.Line50
             string url = config.ServerInfo.SagePayLandingPage;
 
             StringWriter stringWriter = new StringWriter();
-            XmlTextWriter xmlTextWriter = new XmlTextWriter((TextWriter)stringWriter);
+            XmlTextWriter xmlTextWriter = new XmlTextWriter(stringWriter);
 
             xmlTextWriter.Formatting = Formatting.None;
 
