@@ -84,10 +84,10 @@ namespace teldaLix
     private static extern int AdminGetCount_v22(IntPtr type, ref UInt32 count);
 
     [DllImport(@"sg50AdminDll_v22.dll", EntryPoint = "AdminGetBackupTypeSettings")]
-    private static extern int AdminGetBackupTypeSettings_v22(ref bool accountsDataEnabled, ref bool reportsEnabled, ref bool layoutsEnabled, ref bool attachmentsEnabled, ref bool imaginesEnabled, ref bool archivesEnabled, ref bool tmailDatabaseEnabled, ref bool hmrcSubmissionsEnabled);
+    private static extern int AdminGetBackupTypeSettings_v22(ref bool accountsDataEnabled, ref bool reportsEnabled, ref bool layoutsEnabled, ref bool attachmentsEnabled, ref bool imagesEnabled, ref bool archivesEnabled, ref bool tmailDatabaseEnabled, ref bool hmrcSubmissionsEnabled);
 
     [DllImport(@"sg50AdminDll_v22.dll", EntryPoint = "AdminSetBackupTypeSettings")]
-    private static extern int AdminSetBackupTypeSettings_v22(bool accountsDataEnabled, bool reportsEnabled, bool layoutsEnabled, bool attachmentsEnabled, bool imaginesEnabled, bool archivesEnabled, bool tmailDatabaseEnabled, bool hmrcSubmissionsEnabled);
+    private static extern int AdminSetBackupTypeSettings_v22(bool accountsDataEnabled, bool reportsEnabled, bool layoutsEnabled, bool attachmentsEnabled, bool imagesEnabled, bool archivesEnabled, bool tmailDatabaseEnabled, bool hmrcSubmissionsEnabled);
 
     [DllImport(@"sg50AdminDll_v22.dll", EntryPoint = "AdminGetTotalBackupBytes")]
     private static extern int AdminGetTotalBackupBytes_v22(ref Int64 bytes);
@@ -243,10 +243,10 @@ namespace teldaLix
     private static extern int AdminGetCount_v23(IntPtr type, ref UInt32 count);
 
     [DllImport(@"sg50AdminDll_v23.dll", EntryPoint = "AdminGetBackupTypeSettings")]
-    private static extern int AdminGetBackupTypeSettings_v23(ref bool accountsDataEnabled, ref bool reportsEnabled, ref bool layoutsEnabled, ref bool attachmentsEnabled, ref bool imaginesEnabled, ref bool archivesEnabled, ref bool tmailDatabaseEnabled, ref bool hmrcSubmissionsEnabled);
+    private static extern int AdminGetBackupTypeSettings_v23(ref bool accountsDataEnabled, ref bool reportsEnabled, ref bool layoutsEnabled, ref bool attachmentsEnabled, ref bool imagesEnabled, ref bool archivesEnabled, ref bool tmailDatabaseEnabled, ref bool hmrcSubmissionsEnabled);
 
     [DllImport(@"sg50AdminDll_v23.dll", EntryPoint = "AdminSetBackupTypeSettings")]
-    private static extern int AdminSetBackupTypeSettings_v23(bool accountsDataEnabled, bool reportsEnabled, bool layoutsEnabled, bool attachmentsEnabled, bool imaginesEnabled, bool archivesEnabled, bool tmailDatabaseEnabled, bool hmrcSubmissionsEnabled);
+    private static extern int AdminSetBackupTypeSettings_v23(bool accountsDataEnabled, bool reportsEnabled, bool layoutsEnabled, bool attachmentsEnabled, bool imagesEnabled, bool archivesEnabled, bool tmailDatabaseEnabled, bool hmrcSubmissionsEnabled);
 
     [DllImport(@"sg50AdminDll_v23.dll", EntryPoint = "AdminGetTotalBackupBytes")]
     private static extern int AdminGetTotalBackupBytes_v23(ref Int64 bytes);
@@ -1284,9 +1284,7 @@ namespace teldaLix
           dataServiceRegSettings.m_EnableRestoreLogging,
           dataServiceRegSettings.m_RetainSnapshots);
 
-            ServiceCallResult r = ToServiceCallResult(result);
-
-            return r;
+        return ToServiceCallResult(result);
       }
     }
 
@@ -1835,16 +1833,12 @@ namespace teldaLix
     private delegate void GetServerThreadStatusDelegate(UInt32 threadId, string description, bool wasStarted, UInt32 lastShutdownCheckSecs);
     private delegate void GetServiceCallCountDelegate(UInt32 requestType, UInt32 callCount);
     private delegate void GetServiceCallNameDelegate(string serviceCallName);
-    /// <summary>
-    /// The fifth parameter here is named lastBackupTime, while GetSettingsCallback names it
-    /// regularBackupStartingAt. Only position matters for marshalling.
-    /// </summary>
-    private delegate void GetSettingsDelegate(bool dailyBackupEnabled, string dailyBackupTime, bool regularBackupEnabled, Int32 regularBackupIntervalHours, string lastBackupTime, Int32 deleteBackupsOlderThanDays, Int32 deleteCheckDataOlderThanDays, char backupDrive, Int32 spaceLimitGB, bool limitReached, string mainBackupLocation, string backupLocationSubfolder, bool isEmailedNotificationsEnabled, UInt32 officeLicenseEntitlement);
+    private delegate void GetSettingsDelegate(bool dailyBackupEnabled, string dailyBackupTime, bool regularBackupEnabled, Int32 regularBackupIntervalHours, string regularBackupStartingAt, Int32 deleteBackupsOlderThanDays, Int32 deleteCheckDataOlderThanDays, char backupDrive, Int32 spaceLimitGB, bool limitReached, string mainBackupLocation, string backupLocationSubfolder, bool isEmailedNotificationsEnabled, UInt32 officeLicenseEntitlement);
     private delegate void GetToNotificationEmailAddressDelegate(UInt32 id, string toNotificationAddress);
     private delegate void HashCallbackDelegate(UInt32 op, string datasetId, string host, string file, string hash);
     public delegate void HashSetCompleteDelegate(List<FileHash> hashes);
     private delegate void QueryCallbackDelegate(string query, UInt32 id, UInt32 companyId, string username, string machinename, string time, string company, Boolean backupEnabled, string filename, string path, UInt32 backupStatus, Int64 sizeBytes, UInt32 errors, UInt32 warnings, UInt32 comments, string version, UInt32 splitCount, Boolean overdriveEnabled, Boolean isBackupToOneDrive, UInt32 oneDriveBackupStatus, Int32 priorityLevel);
-    private delegate void QueryCrashDumpsDelegate(string dataServiceInfo);
+    private delegate void QueryCrashDumpsDelegate(string dumpfile);
     private delegate void QueryFileSessionsDelegate(Int32 connectionId, string host, string file, Boolean fWritable);
 
   }
